@@ -323,6 +323,7 @@ namespace FendeBex.CS
             // existing key. Without it, a repeated name would collect "old,new" from the previous
             // row.
             this.m_tokenValues.Clear();
+            m_currentAttributeIndex = -1;
 
             //Internal representation of state
             string[] tokenValues = m_currentLine.Split(',');
