@@ -13,7 +13,7 @@ namespace FendeBex.CS
 		/// <summary>
 		/// Output is first written to a temp file. On close, the temp file is copied over the input file.
 		/// </summary>
-        const string m_tempFileName = "__temp.csv";
+        readonly string m_tempFileName = "__temp" + Guid.NewGuid().ToString("N") + ".csv";
         StreamWriter m_outputStream;
         /// <summary>
         /// Tracks whether the header line has already been copied to the temp file. It is set only
@@ -74,7 +74,7 @@ namespace FendeBex.CS
             this.EnableOutput = mustEnableOutput;
 
             // The temp file name is relative, so it is created in the process's current directory.
-            // Two writers running in the same directory share this one file.
+            // Each writer makes a name of its own, so two writers in one directory never share it.
             if(this.EnableOutput)
                 this.m_outputStream = new StreamWriter(m_tempFileName);
         }
@@ -118,7 +118,7 @@ namespace FendeBex.CS
         {
             get
             {
-                return m_tokenValues[name].ToString();
+                return m_tokenValues[name];
             }
             set
             {
@@ -138,8 +138,8 @@ namespace FendeBex.CS
             // Each Read writes out the previous row, including any edits made to it, before moving
             // on. The first call finds an empty collection and writes nothing. The last row is
             // flushed by the Read call that hits the end of the file, so callers must read until
-            // Read returns false.
-            if (m_tokenValues.Count > 0)
+            // Read returns false. A Read after that writes nothing more.
+            if (m_tokenValues.Count > 0 && !EOF)
             {
                 // The header line is rebuilt from the current keys, not copied from the file.
                 // Duplicate header names collapse, and a column added through the indexer shows up
@@ -150,7 +150,7 @@ namespace FendeBex.CS
                     string columnHeaderValues = "";
                     foreach (string key in m_tokenValues)
                         columnHeaderValues = columnHeaderValues + key + ",";
-                    this.m_outputStream.WriteLine(columnHeaderValues.TrimEnd(','));
+                    this.m_outputStream.WriteLine(columnHeaderValues.Substring(0, columnHeaderValues.Length - 1));
                 }
 
                 string originalValue = "";
@@ -158,7 +158,7 @@ namespace FendeBex.CS
                 foreach (string key in m_tokenValues)
                    originalValue = originalValue + this.m_tokenValues[key] + ",";
 
-                m_outputStream.WriteLine(originalValue.TrimEnd(','));
+                m_outputStream.WriteLine(originalValue.Substring(0, originalValue.Length - 1));
             }
 
             return base.Read();
@@ -172,6 +172,9 @@ namespace FendeBex.CS
 
             if (this.EnableOutput)
             {   
+                // A file with only its header line has no row to write the header with.
+                if (HasColumnHeaders && !m_firstRowRead && m_headerValues != null)
+                    this.m_outputStream.WriteLine(String.Join(",", m_headerValues));
                 this.m_outputStream.Close();
                 // The copy overwrites the original file with whatever the temp file holds. If the
                 // rows were not all read, the rows not yet reached are lost from the original.

@@ -176,7 +176,7 @@ namespace FendeBex.CS
         {
             get
             {
-                return m_tokenValues[name].ToString();
+                return m_tokenValues[name];
             }
         }
 
@@ -327,12 +327,12 @@ namespace FendeBex.CS
 
             //Internal representation of state
             string[] tokenValues = m_currentLine.Split(',');
-            // With headers, each data column needs a header at the same position. A row with more
-            // values than the header line has names fails on the header array index.
+            // With headers, each data column takes the header at the same position. A column past
+            // the last header name takes the numbered name instead.
             for (int cntr = 0; cntr < tokenValues.Length; cntr++)
             {
                 string attributeName = "";
-                if (this.m_hasColumnHeaders)
+                if (this.m_hasColumnHeaders && cntr < m_headerValues.Length)
                     attributeName = m_headerValues[cntr].ToString();
                 else 
                     attributeName = CsvColumnPrefix + cntr.ToString();
@@ -390,7 +390,7 @@ namespace FendeBex.CS
             if (m_readState != ReadState.Interactive)
                 return null;
 
-            return m_tokenValues[name].ToString();
+            return m_tokenValues[name];
         }
 
         public override void MoveToAttribute(int i)

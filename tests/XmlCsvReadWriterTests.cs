@@ -4,8 +4,7 @@ using Xunit;
 namespace FendeBex.CS.Tests
 {
 	/// <summary>
-	/// Writing rows back through XmlCsvReadWriter. Every writer uses the one __temp.csv in the
-	/// current directory, so these tests stay in one class and never run at the same time.
+	/// Writing rows back through XmlCsvReadWriter.
 	/// </summary>
     public class XmlCsvReadWriterTests
     {
@@ -20,7 +19,8 @@ namespace FendeBex.CS.Tests
             writer.Value = "Paris";
             writer[0] = "Anna";
             Assert.True(writer.Read());
-            writer["city"] = "Lima";
+            writer["city"] = "";
+            Assert.False(writer.Read());
             Assert.False(writer.Read());
             writer.Close();
         }
@@ -30,11 +30,17 @@ namespace FendeBex.CS.Tests
         {
             string fileName = XmlCsvReaderTests.WriteCsv("name,city\nAnn,Oslo\nBob,Rome\n");
             ChangeRows(new XmlCsvReadWriter(fileName, true, true));
-            Assert.Equal(new[] { "name,city", "Anna,Paris", "Bob,Lima" }, File.ReadAllLines(fileName));
+            Assert.Equal(new[] { "name,city", "Anna,Paris", "Bob," }, File.ReadAllLines(fileName));
 
             fileName = XmlCsvReaderTests.WriteCsv("name,city\nAnn,Oslo\nBob,Rome\n");
             ChangeRows(new XmlCsvReadWriter(fileName, true));
             Assert.Equal("name,city\nAnn,Oslo\nBob,Rome\n", File.ReadAllText(fileName));
+
+            fileName = XmlCsvReaderTests.WriteCsv("name,city\n");
+            XmlCsvReadWriter headerOnly = new XmlCsvReadWriter(fileName, true, true);
+            Assert.False(headerOnly.Read());
+            headerOnly.Close();
+            Assert.Equal(new[] { "name,city" }, File.ReadAllLines(fileName));
         }
 
         [Fact]
@@ -43,7 +49,10 @@ namespace FendeBex.CS.Tests
             string fileName = XmlCsvReaderTests.WriteCsv("name,city\nAnn,Oslo\nBob,Rome\n");
             XmlCsvReadWriter writer = new XmlCsvReadWriter(fileName, true, true);
             while (writer.Read())
+            {
+                Assert.Null(writer["zip"]);
                 writer["zip"] = "0150";
+            }
             writer.Close();
             Assert.Equal(new[] { "name,city,zip", "Ann,Oslo,0150", "Bob,Rome,0150" }, File.ReadAllLines(fileName));
         }

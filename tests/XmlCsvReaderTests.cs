@@ -44,13 +44,17 @@ namespace FendeBex.CS.Tests
         [Fact]
         public void NamesColumnsAfterTheHeaderLine()
         {
-            XmlCsvReader reader = new XmlCsvReader(WriteCsv("name,city\nAnn,Oslo\n"), true);
+            XmlCsvReader reader = new XmlCsvReader(WriteCsv("name,city\nAnn,Oslo\nBob,Rome,\n"), true);
             Assert.True(reader.Read());
             Assert.Equal("Ann", reader.GetAttribute("name"));
+            Assert.Null(reader.GetAttribute("zip"));
+            Assert.Null(reader["zip"]);
             Assert.True(reader.MoveToAttribute("city"));
             Assert.Equal("city", reader.Name);
             Assert.Equal("Oslo", reader.Value);
             Assert.False(reader.MoveToAttribute("zip"));
+            Assert.True(reader.Read());
+            Assert.Equal("<row name=\"Bob\" city=\"Rome\" col2=\"\" />", reader.ReadOuterXml());
             Assert.False(reader.Read());
             reader.Close();
 
