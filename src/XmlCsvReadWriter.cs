@@ -19,7 +19,7 @@ namespace FendeBex.CS
         /// Tracks whether the header line has already been copied to the temp file. It is set only
         /// once, on the first write.
         /// </summary>
-        bool m_firstRowRead = false;
+        bool m_headerLineWritten = false;
 
 		/// <summary>
 		/// All outputs are written to the input file.
@@ -144,21 +144,21 @@ namespace FendeBex.CS
                 // The header line is rebuilt from the current keys, not copied from the file.
                 // Duplicate header names collapse, and a column added through the indexer shows up
                 // here.
-                if (HasColumnHeaders && !m_firstRowRead)
+                if (HasColumnHeaders && !m_headerLineWritten)
                 {
-                    m_firstRowRead = true;
+                    m_headerLineWritten = true;
                     string columnHeaderValues = "";
                     foreach (string key in m_tokenValues)
                         columnHeaderValues = columnHeaderValues + key + ",";
                     this.m_outputStream.WriteLine(columnHeaderValues.Substring(0, columnHeaderValues.Length - 1));
                 }
 
-                string originalValue = "";
+                string rowValues = "";
 
                 foreach (string key in m_tokenValues)
-                   originalValue = originalValue + this.m_tokenValues[key] + ",";
+                   rowValues = rowValues + this.m_tokenValues[key] + ",";
 
-                m_outputStream.WriteLine(originalValue.Substring(0, originalValue.Length - 1));
+                m_outputStream.WriteLine(rowValues.Substring(0, rowValues.Length - 1));
             }
 
             return base.Read();
@@ -173,7 +173,7 @@ namespace FendeBex.CS
             if (this.EnableOutput)
             {   
                 // A file with only its header line has no row to write the header with.
-                if (HasColumnHeaders && !m_firstRowRead && m_headerValues != null)
+                if (HasColumnHeaders && !m_headerLineWritten && m_headerValues != null)
                     this.m_outputStream.WriteLine(String.Join(",", m_headerValues));
                 this.m_outputStream.Close();
                 // The copy overwrites the original file with whatever the temp file holds. If the
