@@ -105,7 +105,7 @@ namespace FendeBex.CS
         {
             get
             {
-                return base[i].ToString();
+                return base[i];
             }
             set
             {

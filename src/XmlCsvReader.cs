@@ -213,7 +213,7 @@ namespace FendeBex.CS
                 switch(this.NodeType)
                 {
                     case XmlNodeType.Attribute:
-                        ret = this[m_currentAttributeIndex].ToString();
+                        ret = this[m_currentAttributeIndex];
                         break;
                     case XmlNodeType.Element:
                         // On the element, Value gives back the whole raw CSV line rather than an
@@ -333,7 +333,7 @@ namespace FendeBex.CS
             {
                 string attributeName = "";
                 if (this.m_hasColumnHeaders && cntr < m_headerValues.Length)
-                    attributeName = m_headerValues[cntr].ToString();
+                    attributeName = m_headerValues[cntr];
                 else 
                     attributeName = CsvColumnPrefix + cntr.ToString();
 
